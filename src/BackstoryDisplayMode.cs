@@ -1,0 +1,15 @@
+using RimWorld;
+using UnityEngine;
+using Verse;
+
+namespace RimworldScenarioBackstory
+{
+    /// <summary>
+    /// Sets whether backgrounds are shown by title or by internal name.
+    /// </summary>
+    public enum BackstoryDisplayMode
+    {
+        Title,
+        DefName
+    }
+}
