@@ -33,7 +33,10 @@ namespace Example
             // (the tests reference the mod).
             string assemblies = Path.Combine(root, "Assemblies");
             AssemblyLoadContext.Default.Resolving += (context, name) =>
-                File.Exists(Path.Combine(assemblies, name.Name + ".dll")) ? context.LoadFromAssemblyPath(Path.Combine(assemblies, name.Name + ".dll")) : null;
+            {
+                string dll = Path.Combine(assemblies, name.Name + ".dll");
+                return File.Exists(dll) ? context.LoadFromAssemblyPath(dll) : null;
+            };
             var assembly = Assembly.Load("RimworldScenarioBackstory");
             var folders = new[] { Path.Combine(root, "Defs"), Path.Combine(AppContext.BaseDirectory, "GameData") }.Concat(defFolders);
             foreach (var file in folders.SelectMany(f => Directory.GetFiles(f, "*.xml", SearchOption.AllDirectories)))

@@ -24,7 +24,7 @@ public abstract class ModTest
     {
         Current.Game = new Game();
         Find.WindowStack.floatMenu = null;
-        Widgets.Click(null);
+        Widgets.Click(null); // drops a click that no control took
         RimworldScenarioBackstoryMod.Settings.displayMode = BackstoryDisplayMode.Title;
         RimworldScenarioBackstoryMod.Settings.verboseLogging = false;
     }
