@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using HarmonyLib;
 using RimWorld;
@@ -50,15 +51,14 @@ namespace RimworldScenarioBackstory
                 {
                     // Keeps the types that did load when part of the assembly fails, dropping the
                     // null entries.
-                    types = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Where(re.Types, tt => tt != null));
+                    types = re.Types.Where(tt => tt != null).ToArray();
                 }
                 catch
                 {
                     continue;
                 }
 
-                int i = 0;
-                for (; i < types.Length; i++)
+                for (int i = 0; i < types.Length; i++)
                 {
                     Type t = types[i];
                     if (t == null) continue;
