@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using HarmonyLib;
 using RimWorld;
 using Verse;
@@ -335,13 +336,13 @@ namespace RimworldScenarioBackstory
     public static class Patch_ReapplyAfterConfigPageActions
     {
         // Patch methods on this page type whose names suggest pawn generation or reordering.
-        static IEnumerable<System.Reflection.MethodBase> TargetMethods()
+        static IEnumerable<MethodBase> TargetMethods()
         {
             // Patches every instance method, public or not, whose name contains one of these
             // substrings case-insensitively. Property accessors are excluded.
             var t = typeof(ScenPart_ConfigPage_ConfigureStartingPawns);
 
-            return t.GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)
+            return t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                     .Where(m =>
                     {
                         string n = m.Name;

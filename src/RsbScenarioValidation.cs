@@ -1,4 +1,4 @@
-using System;
+using System.Collections.Generic;
 using System.Linq;
 using HarmonyLib;
 using RimWorld;
@@ -25,12 +25,12 @@ namespace RimworldScenarioBackstory
                 return false;
 
             // Read the raw parts list first; fall back to Scenario.AllParts.
-            System.Collections.Generic.List<ScenPart> allScenarioParts = null;
+            List<ScenPart> allScenarioParts = null;
             try
             {
                 // If reflection fails or the field is absent, allScenarioParts stays null and
                 // AllParts is used.
-                allScenarioParts = HarmonyLib.Traverse.Create(scen).Field("parts").GetValue<System.Collections.Generic.List<ScenPart>>();
+                allScenarioParts = Traverse.Create(scen).Field("parts").GetValue<List<ScenPart>>();
             }
             catch
             {
