@@ -281,8 +281,7 @@ namespace RimworldScenarioBackstory
 
                 if (slot == null) return true;
 
-                string s = slot.ToString();
-                return s.Equals(slotName, StringComparison.OrdinalIgnoreCase);
+                return slot.ToString().Equals(slotName, StringComparison.OrdinalIgnoreCase);
             }
             catch
             {
@@ -304,8 +303,7 @@ namespace RimworldScenarioBackstory
                 if (!string.IsNullOrWhiteSpace(title))
                     return title;
 
-                string titleShort = t.Field("titleShort").GetValue<string>() ?? t.Property("titleShort").GetValue<string>();
-                return titleShort;
+                return t.Field("titleShort").GetValue<string>() ?? t.Property("titleShort").GetValue<string>();
             }
             catch
             {
