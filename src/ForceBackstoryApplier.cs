@@ -27,7 +27,7 @@ namespace RimworldScenarioBackstory
         {
             try
             {
-                // 1) Find the current scenario (best effort)
+                // Find the current scenario (best effort)
                 Scenario scen = Current.Game?.Scenario;
 
                 if (scen == null) scen = TryGetScenarioFromGameInitData();
